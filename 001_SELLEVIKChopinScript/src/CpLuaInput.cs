@@ -83,7 +83,7 @@ namespace SELLEVIK.Chopin.Script {
 			ret.DeltaPosition   = touch.deltaPosition;
 			ret.DeltaTime       = touch.deltaTime;
 			ret.FingerId        = touch.fingerId;
-			ret.Phase           = touch.phase;
+			ret.Phase           = (CpLuaTouch.TouchPhase)touch.phase;
 			ret.Position        = touch.position;
 			ret.TapCount        = touch.tapCount;
 			return ret;
@@ -100,7 +100,7 @@ namespace SELLEVIK.Chopin.Script {
 				lua_touch.DeltaPosition   = touch.deltaPosition;
 				lua_touch.DeltaTime       = touch.deltaTime;
 				lua_touch.FingerId        = touch.fingerId;
-				lua_touch.Phase           = touch.phase;
+				lua_touch.Phase           = (CpLuaTouch.TouchPhase)touch.phase;
 				lua_touch.Position        = touch.position;
 				lua_touch.TapCount        = touch.tapCount;
 				ret[i]                    = lua_touch;

@@ -300,7 +300,7 @@ namespace SELLEVIK.Chopin.Script
             for (int i = 0; i < array_count; ++i)
             {
                 lua_state.RawGetI(index, i + 1);
-                array[i] = System.Convert.ChangeType(ToValue(lua_state, -1, false), typeof(object));
+                array[i] = ToValue(lua_state, -1, false);
                 lua_state.Pop(1);
             }
 
