@@ -19,5 +19,11 @@ namespace SELLEVIK.Chopin.Script
             // An explicit module name replaces the default of the class type's mangled name.
             this.module_name_ = module_name;
         }
+
+        // モジュール名 ( 空ならクラス型の mangling name )
+        public string ModuleName
+        {
+            get { return module_name_; }
+        }
     }
 }

@@ -127,11 +127,13 @@ namespace SELLEVIK.Chopin.Script
                 foreach (Type type in types)
                 {
                     // 抽象クラスでないか、指定のインターフェイスを継承しているか確認.
-                    if (!type.IsClass || !module_type.IsAssignableFrom(type)) { continue; }
+                    // [CpLuaClass] のクラスはリフレクションでモジュールにする.
+                    bool is_lua_class = type.IsDefined(typeof(CpLuaClassAttribute), false);
+                    if (!is_lua_class && (!type.IsClass || type.IsAbstract || type.GetConstructor(Type.EmptyTypes) == null || !module_type.IsAssignableFrom(type))) { continue; }
 
-                    // Every class assignable to ICpLuaModule in any loaded assembly is created
+                    // Every other class assignable to ICpLuaModule in any loaded assembly is created
                     // through its parameterless constructor.
-                    ICpLuaModule module = Activator.CreateInstance(type) as ICpLuaModule;
+                    ICpLuaModule module = is_lua_class ? new CpLuaClassModule(type) : Activator.CreateInstance(type) as ICpLuaModule;
 
                     // Dictionary.Add throws on a duplicate key, so Name and OriginalType must each
                     // be unique across all modules.

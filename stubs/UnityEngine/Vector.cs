@@ -178,16 +178,20 @@ namespace UnityEngine
             get
             {
                 Numerics.Quaternion q = value_;
-                double sin_x = Math.Clamp(2.0 * (q.W * q.X - q.Y * q.Z), -1.0, 1.0);
-                double x = Math.Asin(sin_x);
+                double sin_x = 2.0 * (q.W * q.X - q.Y * q.Z);
+                double cos_z_part = 1.0 - 2.0 * (q.X * q.X + q.Z * q.Z);
+                double sin_z_part = 2.0 * (q.X * q.Y + q.W * q.Z);
+                double cos_x = Math.Sqrt(sin_z_part * sin_z_part + cos_z_part * cos_z_part);
+                double x = Math.Atan2(sin_x, cos_x);
                 double y, z;
-                if (Math.Abs(sin_x) < 0.9999)
+                if (cos_x > 1e-4)
                 {
                     y = Math.Atan2(2.0 * (q.X * q.Z + q.W * q.Y), 1.0 - 2.0 * (q.X * q.X + q.Y * q.Y));
-                    z = Math.Atan2(2.0 * (q.X * q.Y + q.W * q.Z), 1.0 - 2.0 * (q.X * q.X + q.Z * q.Z));
+                    z = Math.Atan2(sin_z_part, cos_z_part);
                 }
                 else
                 {
+                    // x is +-90: y and z turn about one axis, and all of it is given to y.
                     y = Math.Atan2(-2.0 * (q.X * q.Z - q.W * q.Y), 1.0 - 2.0 * (q.Y * q.Y + q.Z * q.Z));
                     z = 0.0;
                 }
