@@ -15,7 +15,7 @@ namespace Games.Tests
     {
         internal static string Script(string code)
         {
-            string path = Path.GetTempFileName() + ".lua";
+            string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".lua");
             File.WriteAllText(path, code);
             return path;
         }

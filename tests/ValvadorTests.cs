@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Net.WebSockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Valvador.Cloud;
 using Valvador.Common.Exception;
 using Valvador.Common.Log;
@@ -90,9 +91,9 @@ namespace Games.Tests
                 byte[] buffer = new byte[0x2000];
                 while (true)
                 {
-                    Assert.True(mSocket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None).Wait(10000), "no " + expected);
-                    string text = Encoding.UTF8.GetString(buffer).TrimEnd('\0');
-                    Array.Clear(buffer);
+                    Task<WebSocketReceiveResult> receive = mSocket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
+                    Assert.True(receive.Wait(10000), "no " + expected);
+                    string text = Encoding.UTF8.GetString(buffer, 0, receive.Result.Count);
                     if (text.Contains(expected)) { return text; }
                 }
             }

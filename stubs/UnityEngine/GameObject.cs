@@ -50,12 +50,11 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
 
-        internal Component CopyTo(GameObject gameobject)
+        internal void CopyTo(GameObject gameobject)
         {
             Component copy = (Component)MemberwiseClone();
             copy.gameObject = gameobject;
             gameobject.components_.Add(copy);
-            return copy;
         }
     }
 
