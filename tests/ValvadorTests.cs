@@ -115,6 +115,8 @@ namespace Games.Tests
             cloud.Disconnect();
             Assert.Equal("error 0x320", Assert.Single(recorder.Events));
             recorder.Events.Clear();
+            cloud.Connect("http://127.0.0.1:1/", 11);
+            recorder.Take(cloud, "error 0x320");
 
             cloud.PingIntervalTime = 5;
             cloud.Connect(sUrl.Value, 11, new Dictionary<string, object> { { "game", "test" } });
@@ -213,6 +215,8 @@ namespace Games.Tests
             string id = other.Receive("Theirs").Split("\"roomId\":\"")[1].Split('"')[0];
 
             chat.JoinRoom("no-room");
+            recorder.Take(cloud, "error 0x321");
+            cloud.FindUser(null);
             recorder.Take(cloud, "error 0x321");
             chat.SendMessage(id, "not in it");
             recorder.Take(cloud, "error 0x322");

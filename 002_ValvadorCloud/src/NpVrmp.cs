@@ -101,7 +101,7 @@ namespace Valvador.Cloud
             socket.Options.KeepAliveInterval = TimeSpan.FromSeconds(PingIntervalTime);
 
             mSocket = socket;
-            mReceiveTask = Task.Run(() => Receive(socket, new Uri(mUrl)));
+            mReceiveTask = Task.Run(() => Receive(socket, mUrl));
         }
 
         /// <summary>
@@ -153,11 +153,11 @@ namespace Valvador.Cloud
         /// <summary>
         /// 受信ループ
         /// </summary>
-        private async Task Receive(ClientWebSocket socket, Uri uri)
+        private async Task Receive(ClientWebSocket socket, string url)
         {
             try
             {
-                await socket.ConnectAsync(uri, CancellationToken.None);
+                await socket.ConnectAsync(new Uri(url), CancellationToken.None);
                 Report(COMMAND_CONNECT, 0);
 
                 byte[] buffer = new byte[0x2000];
@@ -185,7 +185,7 @@ namespace Valvador.Cloud
                 }
                 Report(COMMAND_DISCONNECT, 0);
             }
-            catch (WebSocketException)
+            catch (Exception)
             {
                 Report(COMMAND_ERROR, ERROR_NOT_CONNECTED);
             }

@@ -7,7 +7,7 @@ using Valvador.Common.Exception;
 
 // The cloud example: a chat client. It connects, joins the room named on its command line (creating it when the
 // room list lacks it), sends each line of standard input as a message and prints every callback; at the end of
-// input it leaves, disconnects and disposes.
+// input it leaves, disconnects and disposes. When the link cannot be made or is lost, it ends with exit code 1.
 //   dotnet run --project examples/ValvadorChat -- ws://127.0.0.1:PORT/ UID ROOM
 namespace Valvador.Examples
 {
@@ -32,14 +32,14 @@ namespace Valvador.Examples
             client.mChat = new NpChat(client);
             cloud.Connect(args[0], client.mUid);
 
-            Task<string> line = Console.In.ReadLineAsync();
+            Task<string> line = Task.Run(Console.ReadLine);
             while (client.mRoomId == null || !line.IsCompleted || line.Result != null)
             {
                 cloud.Update();
-                if (client.mRoomId != null && line.IsCompleted)
+                if (client.mRoomId != null && line.IsCompleted && line.Result != null)
                 {
                     client.mChat.SendMessage(client.mRoomId, line.Result);
-                    line = Console.In.ReadLineAsync();
+                    line = Task.Run(Console.ReadLine);
                 }
                 Thread.Sleep(50);
             }
@@ -73,6 +73,7 @@ namespace Valvador.Examples
         public void OnException(NpException exception)
         {
             Console.WriteLine("error 0x" + exception.Code.ToString("X"));
+            if (exception.Code == 0x320) { Environment.Exit(1); }    // no link: it could not be made or was lost
         }
 
         public void OnGetRoomList(NpChatRoom[] rooms)

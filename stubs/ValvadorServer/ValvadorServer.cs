@@ -102,7 +102,7 @@ namespace Valvador.Server
             string command = (string)request["command"];
             string room_id = (string)request["roomId"];
             Room room = null;
-            if (room_id != null && !rooms_.TryGetValue(room_id, out room))
+            if (room_id == null ? command != "GetRoomList" && command != "CreateRoom" : !rooms_.TryGetValue(room_id, out room))
             {
                 Send(uid, Error(kNoSuchRoom));
                 return;
@@ -189,13 +189,14 @@ namespace Valvador.Server
             foreach (uint user in room.Members) { Send(user, message); }
         }
 
-        // A user who is not connected is passed over.
+        // A user who is not connected, or whose link fails, is passed over.
         private void Send(uint uid, JsonObject message)
         {
             WebSocket socket;
             if (!users_.TryGetValue(uid, out socket)) { return; }
             byte[] data = Encoding.UTF8.GetBytes(message.ToJsonString());
-            socket.SendAsync(new ArraySegment<byte>(data), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
+            try { socket.SendAsync(new ArraySegment<byte>(data), WebSocketMessageType.Text, true, CancellationToken.None).Wait(); }
+            catch (AggregateException) { }
         }
     }
 }
