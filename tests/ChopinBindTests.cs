@@ -135,6 +135,8 @@ namespace Games.Tests
                 assert(at(270, 0, 0, hand:GetAngleLocal()) and at(270, 90, 0, hand:GetAngleWorld()))
                 hand:SetAngleAxisWorld(1, 0, 0, 30)
                 assert(at(30, 0, 0, hand:GetAngleWorld()))
+                hand:SetAngleAxisLocal(2, 0, 0, 30)
+                assert(at(30, 0, 0, hand:GetAngleLocal()))
 
                 hand:Scaling(0.5, 0, 0)
                 assert(at(1, 0.5, 0.5, hand:GetScaleLocal()) and at(2, 1, 1, hand:GetScaleWorld()))
@@ -148,6 +150,7 @@ namespace Games.Tests
                 assert(at(0, 90, 0, mover:GetAngleWorld()))
                 mover:MoveTarget(target, 2)
                 assert(at(0, 0, 2, mover:GetPositionWorld()))
+                mover:SetScale(2, 2, 2)
                 mover:ResetTransformWorld()
                 assert(at(0, 0, 0, mover:GetPositionWorld()) and at(0, 0, 0, mover:GetAngleWorld()) and at(1, 1, 1, mover:GetScaleWorld()))");
         }
@@ -267,7 +270,7 @@ namespace Games.Tests
                 assert(b:GetMagnitude() == 7 and b:GetSqrMagnitude() == 49 and near(b:GetNormalized():GetZ(), -6 / 7))
                 assert(b:GetX() == 2 and b:GetY() == 3 and V3.Create():GetZ() == 0 and V3.one():GetZ() == 1)
                 assert(V3.right():GetX() == 1 and V3.up():GetY() == 1 and V3.zero():GetMagnitude() == 0)
-                assert(V3.CreateFromVector2(V2.one():get_OriginalVector2()):GetZ() == 1)
+                assert(V3.CreateFromVector2(V2.one():get_OriginalVector2()):GetZ() == 0)
                 assert(near(V3.Angle(V3.right(), V3.up()), 90) and near(V3.ClampMagnitude(b, 3.5):GetMagnitude(), 3.5))
                 assert(V3.Distance(V3.zero(), b) == 7 and V3.Dot(b, V3.one()) == -1 and V3.Lerp(V3.zero(), b, 0.5):GetZ() == -3)
                 assert(V3.Max(b, V3.zero()):GetZ() == 0 and V3.Min(b, V3.zero()):GetZ() == -6 and near(V3.MoveTowards(V3.zero(), b, 3.5):GetY(), 1.5))

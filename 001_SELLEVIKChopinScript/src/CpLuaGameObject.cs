@@ -465,8 +465,7 @@ namespace SELLEVIK.Chopin.Script
                 return;
             }
             Vector3 axis = new Vector3(x, y, z);
-            Vector3 localAxis = transform_.worldToLocalMatrix.MultiplyVector(axis);
-            transform_.rotation = Quaternion.AngleAxis(angle, localAxis);
+            transform_.localRotation = Quaternion.AngleAxis(angle, axis.normalized);
         }
 
         // 回転取得 ( World )
@@ -578,10 +577,10 @@ namespace SELLEVIK.Chopin.Script
             {
                 return;
             }
-            Vector3 scale = transform_.localScale;
+            Vector3 scale = transform_.parent != null ? transform_.parent.lossyScale : new Vector3(1, 1, 1);
             Vector3 one = new Vector3(1, 1, 1);
-            // Each axis becomes 1 divided by the current local scale, e.g. (2,4,1) becomes
-            // (0.5,0.25,1). A zero axis gives infinity.
+            // Each axis becomes 1 divided by the parent's world scale, so the world scale becomes 1,
+            // e.g. a parent of (2,4,1) gives (0.5,0.25,1). A zero axis gives infinity.
             one.x /= scale.x;
             one.y /= scale.y;
             one.z /= scale.z;

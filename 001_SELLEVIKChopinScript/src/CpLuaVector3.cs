@@ -98,9 +98,8 @@ namespace SELLEVIK.Chopin.Script
 
         public static CpLuaVector3 CreateFromVector2(Vector2 v2)
         {
-            // z is set to 1, not 0. For example, (2, 3) becomes (2, 3, 1). This is not the inverse
-            // of CpLuaVector2.CreateFromVector3.
-            return new CpLuaVector3(new Vector3(v2.x, v2.y, 1.0f));
+            // z is set to 0. For example, (2, 3) becomes (2, 3, 0).
+            return new CpLuaVector3(new Vector3(v2.x, v2.y, 0.0f));
         }
 
         public static CpLuaVector3 one()

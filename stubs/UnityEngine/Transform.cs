@@ -99,9 +99,10 @@ namespace UnityEngine
             get { return parent_ == null ? local_scale_ : Vector3.Scale(parent_.lossyScale, local_scale_); }
         }
 
-        public Matrix4x4 worldToLocalMatrix
+        public Quaternion localRotation
         {
-            get { return Matrix4x4.TRS(position, rotation, lossyScale).inverse; }
+            get { return local_rotation_; }
+            set { local_rotation_ = value; }
         }
 
         public void Translate(float x, float y, float z, Space relativeTo)

@@ -199,43 +199,10 @@ namespace UnityEngine
             }
         }
 
-        internal Numerics.Quaternion ToNumerics() { return value_; }
-
         public static Quaternion operator *(Quaternion a, Quaternion b) { return new Quaternion(a.value_ * b.value_); }
         public static Vector3 operator *(Quaternion rotation, Vector3 v) { return Vector3.From(Numerics.Vector3.Transform(v.ToNumerics(), rotation.value_)); }
 
         private static float ToRadian(float degree) { return (float)(degree * Math.PI / 180.0); }
         private static float ToDegree(double radian) { return (float)((radian * 180.0 / Math.PI % 360.0 + 360.0) % 360.0); }
-    }
-
-    public struct Matrix4x4
-    {
-        private Numerics.Matrix4x4 value_;
-
-        private Matrix4x4(Numerics.Matrix4x4 value)
-        {
-            value_ = value;
-        }
-
-        public static Matrix4x4 TRS(Vector3 position, Quaternion rotation, Vector3 scale)
-        {
-            return new Matrix4x4(Numerics.Matrix4x4.CreateScale(scale.ToNumerics()) * Numerics.Matrix4x4.CreateFromQuaternion(rotation.ToNumerics()) * Numerics.Matrix4x4.CreateTranslation(position.ToNumerics()));
-        }
-
-        public Matrix4x4 inverse
-        {
-            get
-            {
-                Numerics.Matrix4x4 inverse_value;
-                Numerics.Matrix4x4.Invert(value_, out inverse_value);
-                return new Matrix4x4(inverse_value);
-            }
-        }
-
-        // The direction only: the translation is left out.
-        public Vector3 MultiplyVector(Vector3 vector)
-        {
-            return Vector3.From(Numerics.Vector3.TransformNormal(vector.ToNumerics(), value_));
-        }
     }
 }
