@@ -61,26 +61,28 @@ namespace Games.Tests
             CpLua lua = CpLua.Create();
             Assert.True(lua.DoFile(Script(
                 "function echo(...) return ... end\n" +
-                "function make() return {1, 'two', {a = 1}}, {x = {y = 2}}, {} end"), null));
+                "function make() return {1, 'two', {a = 1}}, {x = {y = 2}}, {}, {[5] = 'five'} end"), null));
 
             object pointer = new object();
             DictionaryTable table = new DictionaryTable();
             table["k"] = "v";
-            object[] args = { null, true, 3, 2.5f, 1L << 40, "s", new int[] { 4, 5 }, table, pointer };
+            object[] args = { null, true, 3, 2.5f, 1L << 40, "s", new int[] { 4, 5 }, table, pointer, -1L };
             object[] rets = new object[args.Length];
             Assert.True(lua.CallLuaFunction("echo", rets, args), lua.LastErrorMessage);
             Assert.Equal(new object[] { null, true, 3.0, 2.5, 1099511627776.0, "s" }, rets[0..6]);
             Assert.Equal(new object[] { 4.0, 5.0 }, rets[6]);
             Assert.Equal("v", ((DictionaryTable)rets[7])["k"]);
             Assert.Same(pointer, rets[8]);
+            Assert.Equal(-1.0, rets[9]);
 
-            rets = new object[3];
+            rets = new object[4];
             Assert.True(lua.CallLuaFunction("make", rets, null), lua.LastErrorMessage);
             object[] array = (object[])rets[0];
             Assert.Equal(new object[] { 1.0, "two" }, array[0..2]);
             Assert.Equal(1.0, ((DictionaryTable)array[2])["a"]);
             Assert.Equal(2.0, ((DictionaryTable)((DictionaryTable)rets[1])["x"])["y"]);
             Assert.Empty((DictionaryTable)rets[2]);
+            Assert.Equal("five", ((DictionaryTable)rets[3])["5"]);
         }
 
         [Fact]
@@ -90,6 +92,8 @@ namespace Games.Tests
             Assert.True(lua.DoFile(Script("value = 1\nfunction fail() error('bad call', 0) end"), null));
             Assert.False(lua.CallLuaFunction("value", null, null));
             Assert.Equal("Not function", lua.LastErrorMessage);
+            Assert.False(lua.CallLuaFunction("missing", null, null));
+            Assert.Equal(0, lua.UsedStackSize);
             Assert.False(lua.CallLuaFunction("fail", null, null));
             Assert.Equal("bad call", lua.LastErrorMessage);
         }
@@ -103,6 +107,8 @@ namespace Games.Tests
             CpLua thread = lua.CreateThread("steps");
             object[] rets = new object[1];
 
+            Assert.False(thread.CallLuaResume("missing", rets, null));
+            Assert.Equal(0, thread.UsedStackSize);
             Assert.True(thread.CallLuaResume("steps", rets, new object[] { 1 }), thread.LastErrorMessage);
             Assert.Equal(2.0, rets[0]);
             Assert.Equal(1, thread.UsedStackSize);
@@ -139,13 +145,48 @@ namespace Games.Tests
             sandbox.DeleteSandbox();
             Assert.False(sandbox.CallLuaFunction("get", rets, null));
             Assert.Equal("Sandbox not found", sandbox.LastErrorMessage);
+            int used = lua.UsedStackSize;
+            Assert.False(sandbox.DoFile(Script("function leaked() end"), null));
+            Assert.Equal("Sandbox not found", sandbox.LastErrorMessage);
+            Assert.Equal(used, lua.UsedStackSize);
+            Assert.False(lua.CallLuaFunction("leaked", null, null));
+        }
+
+        // Made in a method of its own, so that nothing holds them when it returns.
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void CreateAndDrop(CpLua lua)
+        {
+            lua.CreateThread("dropped");
+            CpLuaSandbox.Create(lua, "dropped");
+        }
+
+        [Fact]
+        public void Finalizers_LeaveTheStateToTheNextCall()
+        {
+            CpLua lua = CpLua.Create();
+            Assert.True(lua.DoFile(Script("function count(name) return (debug.getregistry()._CpLuaThread[name] and 1 or 0) + (debug.getregistry()._CpLuaSandbox[name] and 1 or 0) end"), null));
+            CreateAndDrop(lua);
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            // The finalizer thread has not touched the state: both are still registered.
+            foreach (string manager in new string[] { "_CpLuaThread", "_CpLuaSandbox" })
+            {
+                lua.LuaState.GetField(-1001000, manager);
+                lua.LuaState.GetField(-1, "dropped");
+                Assert.NotEqual(LuaType.LUA_TNIL, lua.LuaState.Type(-1));
+                lua.LuaState.Pop(2);
+            }
+
+            object[] rets = new object[1];
+            Assert.True(lua.CallLuaFunction("count", rets, new object[] { "dropped" }), lua.LastErrorMessage);
+            Assert.Equal(0.0, rets[0]);
         }
 
         [Fact]
         public void DumpTable_ListsTheArrayThenTheKeys()
         {
             CpLua lua = CpLua.Create();
-            Assert.True(lua.DoFile(Script("t = {10, 'a', flag = true}"), null));
+            Assert.True(lua.DoFile(Script("t = {10, 'a', flag = true, [7] = 'seven'}"), null));
             lua.LuaState.GetGlobal("t");
 
             string text = CpLuaDebug.DumpTable(lua.LuaState);
@@ -154,10 +195,11 @@ namespace Games.Tests
 
             DictionaryTableInfo[] info;
             CpLuaDebug.DumpTable(lua.LuaState, out info);
-            Assert.Equal(5, info.Length);
+            Assert.Equal(4, info.Length);
             Assert.Equal(2, info[1].Index);
             Assert.Equal("a", info[1].Value);
             Assert.Contains(info, item => item.Index == 0 && item.Name == "flag" && item.Type == LuaType.LUA_TBOOLEAN);
+            Assert.Contains(info, item => item.Index == 0 && item.Name == "7" && (string)item.Value == "seven");
             Assert.Equal(1, lua.UsedStackSize);
         }
 

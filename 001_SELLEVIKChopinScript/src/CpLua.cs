@@ -51,8 +51,8 @@ namespace SELLEVIK.Chopin.Script
         // デストラクタ
         ~CpLua()
         {
-            // 終了処理
-            DeleteThread();
+            // 終了処理 ( Lua ステートに触れるのは、次に Lua を実行するスレッド )
+            CpLuaExecuter.PostFinalize(DeleteThread);
         }
 
         // 生成
@@ -112,8 +112,8 @@ namespace SELLEVIK.Chopin.Script
                 // A root state has no parent, so there is nothing to unregister.
                 return;
             }
-            // Runs from the finalizer. The thread is removed from the parent by the name it was
-            // created with.
+            // Runs after the finalizer, on the next call into Lua. The thread is removed from the
+            // parent by the name it was created with.
             CpLuaThreadManager.DeleteThread(parent_state_, thread_name_);
         }
 
@@ -131,7 +131,7 @@ namespace SELLEVIK.Chopin.Script
             lua_state_.GetGlobal(name);
 
             // 実行
-            return CpLuaExecuter.CallFunction(lua_state_, out last_error_message_, rets, args);
+            return CpLuaExecuter.CallFunction(lua_state_, out last_error_message_, rets, args, true);
         }
 
         // コルーチンを実行
@@ -147,7 +147,7 @@ namespace SELLEVIK.Chopin.Script
             }
 
             // 実行
-            return CpLuaExecuter.CallResume(lua_state_, out is_yield_, out last_error_message_, rets, args);
+            return CpLuaExecuter.CallResume(lua_state_, out is_yield_, out last_error_message_, rets, args, true);
         }
     }
 }

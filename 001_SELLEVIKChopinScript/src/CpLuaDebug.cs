@@ -107,10 +107,20 @@ namespace SELLEVIK.Chopin.Script
             // for the next step, and when Next returns false the stack is back to just the table.
             while (lua_state.Next(-2))
             {
-                // 辞書型 Key
+                // 配列要素は取得済み
+                double index = lua_state.Type(-2) == LuaType.LUA_TNUMBER ? lua_state.ToNumber(-2) : 0;
+                if (index >= 1 && index <= array_size && index == Math.Floor(index))
+                {
+                    lua_state.Pop(1);
+                    continue;
+                }
+
+                // 辞書型 Key ( 数値の Key は書き換わらないよう、コピーを文字列にする )
                 DictionaryTableInfo info = default(DictionaryTableInfo);
                 info.Index = 0;
-                info.Name = lua_state.ToString(-2);
+                lua_state.PushValue(-2);
+                info.Name = lua_state.ToString(-1);
+                lua_state.Pop(1);
                 info.Type = lua_state.Type(-1);
                 info.Value = CpLuaStackControl.ToValue(lua_state, -1, true);
                 info_list.Add(info);

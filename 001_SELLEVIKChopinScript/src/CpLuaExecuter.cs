@@ -10,9 +10,23 @@ namespace SELLEVIK.Chopin.Script
 	/// </summary>
 	internal static class CpLuaExecuter
 	{
+		// ファイナライザから預かった終了処理 ( Lua ステートはファイナライザのスレッドでは触らない )
+		private static readonly System.Collections.Concurrent.ConcurrentQueue<Action> finalize_queue_ = new System.Collections.Concurrent.ConcurrentQueue<Action>();
+		
+		// 終了処理を次の実行まで預ける
+		public static void PostFinalize( Action action ) { finalize_queue_.Enqueue( action ); }
+		
+		// 預かった終了処理を、Lua を実行するスレッドで行う
+		private static void RunFinalize()
+		{
+			Action action;
+			while( finalize_queue_.TryDequeue( out action ) ) { action(); }
+		}
+		
 		// ファイルのロード
 		public static bool LoadFile( ILuaState lua_state , string file_path , out string error_text )
 		{
+			RunFinalize();
 			// On a load error the message sits on top of the stack, so it is read and popped to
 			// keep the stack balanced.
 			if( lua_state.L_LoadFile( file_path ) != ThreadStatus.LUA_OK )
@@ -41,6 +55,7 @@ namespace SELLEVIK.Chopin.Script
 		// 関数の実行（pcall）
 		public static bool CallFunction( ILuaState lua_state , out string error_text , object[] rets , object[] args , bool not_function_remove )
 		{
+			RunFinalize();
 			// The function must already be on top; with not_function_remove set, the non-function
 			// value is popped so the caller's stack stays balanced.
 			if( !lua_state.IsFunction( -1 ) ) 
@@ -81,6 +96,7 @@ namespace SELLEVIK.Chopin.Script
 		// 実行の再開
 		public static bool CallResume( ILuaState lua_state , out bool is_resume , out string error_text , object[] rets , object[] args , bool not_function_remove )
 		{
+			RunFinalize();
 			// A yielded thread is resumed as is; only a fresh start needs a function on top.
 			if( lua_state.Status != ThreadStatus.LUA_YIELD && !lua_state.IsFunction( -1 ) )
 			{

@@ -58,8 +58,8 @@ namespace SELLEVIK.Chopin.Script
         ~CpLuaSandbox()
         {
             // When this object is collected, the named sandbox is also removed from the owner
-            // state.
-            DeleteSandbox();
+            // state, on the thread that next runs Lua, not on the finalizer thread.
+            CpLuaExecuter.PostFinalize(DeleteSandbox);
         }
         #endregion
 
@@ -67,10 +67,11 @@ namespace SELLEVIK.Chopin.Script
         /// @brief サンドボックスを生成する.
         /// @param owner 指定のコンテキスト.
         /// @param name サンドボックス名称.
-        /// \return サンドボックス.
+        /// \return サンドボックス. 生成に失敗した場合は null.
         public static CpLuaSandbox Create(CpLua owner, string name)
         {
             bool result = CpLuaSandboxManager.CreateSandbox(owner.LuaState, name); //< サンドボックス生成.
+            if (!result) { return null; }
 
             CpLuaSandbox sandbox = new CpLuaSandbox();
             sandbox.owner_lua_ = owner;
@@ -95,7 +96,13 @@ namespace SELLEVIK.Chopin.Script
             // first would run it outside the sandbox.
             if (!CpLuaExecuter.LoadFile(owner_lua_.LuaState, file_path, out last_error_message_)) { return false; }
 
-            CpLuaSandboxManager.SetEnvironment(owner_lua_.LuaState, sandbox_name_);
+            // サンドボックスが見つからなければ、ロードした関数を捨てて失敗.
+            if (!CpLuaSandboxManager.SetEnvironment(owner_lua_.LuaState, sandbox_name_))
+            {
+                owner_lua_.LuaState.Pop(1);
+                last_error_message_ = "Sandbox not found";
+                return false;
+            }
 
             return CpLuaExecuter.CallFunction(owner_lua_.LuaState, out last_error_message_, rets, null);
         }

@@ -25,7 +25,7 @@ namespace SELLEVIK.Chopin.Script
             // 値が整数の場合.
             else if (value is sbyte || value is short || value is int || value.GetType().IsEnum) { lua_state.PushInteger(System.Convert.ToInt32(value)); }
             // 値が整数(64bit)の場合.
-            else if (value is Int64 || value is UInt64) { lua_state.PushUInt64(System.Convert.ToUInt64(value)); }
+            else if (value is Int64 || value is UInt64) { lua_state.PushUInt64(value is Int64 ? unchecked((ulong)(Int64)value) : (UInt64)value); }
             // 値が非負整数の場合.
             else if (value is byte || value is ushort || value is uint) { lua_state.PushUnsigned(System.Convert.ToUInt32(value)); }
             // 値がLuaCFunctionの場合.
@@ -147,8 +147,10 @@ namespace SELLEVIK.Chopin.Script
 
             while (lua_state.Next(index))
             {
-                // キーを取得.
-                string key = lua_state.ToString(-2);
+                // キーを取得 ( 数値のキーは変換で書き換わらないよう、コピーを文字列にする ).
+                lua_state.PushValue(-2);
+                string key = lua_state.ToString(-1);
+                lua_state.Pop(1);
 
                 switch (key)
                 {

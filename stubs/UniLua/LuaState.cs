@@ -129,16 +129,8 @@ namespace UniLua
         public double ToNumber(int index) { return lua_.ToNumber(index); }
         public ulong ToUInt64(int index) { return (ulong)lua_.ToInteger(index); }
 
-        public string ToString(int index)
-        {
-            // Lua turns a number into a string in its own slot, which breaks a Next over its key:
-            // a copy is turned instead.
-            if (lua_.Type(index) != KeraLua.LuaType.Number) { return lua_.ToString(index, false); }
-            lua_.PushCopy(index);
-            string text = lua_.ToString(-1, false);
-            lua_.Pop(1);
-            return text;
-        }
+        // As in Lua, a number is turned into a string in its own slot.
+        public string ToString(int index) { return lua_.ToString(index, false); }
 
         // A light userdata stands for the C# object under its number in the root state.
         public void PushLightUserData(object value)
