@@ -26,7 +26,6 @@ namespace SELLEVIK.Chopin.Script
 		// ファイルのロード
 		public static bool LoadFile( ILuaState lua_state , string file_path , out string error_text )
 		{
-			RunFinalize();
 			// On a load error the message sits on top of the stack, so it is read and popped to
 			// keep the stack balanced.
 			if( lua_state.L_LoadFile( file_path ) != ThreadStatus.LUA_OK )
