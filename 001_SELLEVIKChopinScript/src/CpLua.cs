@@ -1,11 +1,9 @@
 using System;
 using UniLua;
-using System.Reflection;
 using SELLEVIK.Chopin.Core;
 
 namespace SELLEVIK.Chopin.Script
 {
-    [DefaultMember("Item")]
     public class CpLua : ICpLua
     {
         // lua_state

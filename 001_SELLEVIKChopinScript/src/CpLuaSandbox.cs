@@ -1,4 +1,3 @@
-using System.Reflection;
 using UniLua;
 
 namespace SELLEVIK.Chopin.Script
@@ -6,7 +5,6 @@ namespace SELLEVIK.Chopin.Script
     /// <summary>
     /// サンドボックス.
     /// </summary>
-    [DefaultMemberAttribute("Item")]
     public class CpLuaSandbox : ICpLua
     {
         #region field & property
