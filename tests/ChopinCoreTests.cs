@@ -171,7 +171,7 @@ namespace Games.Tests
             // The finalizer thread has not touched the state: both are still registered.
             foreach (string manager in new string[] { "_CpLuaThread", "_CpLuaSandbox" })
             {
-                lua.LuaState.GetField(-1001000, manager);
+                lua.LuaState.GetField(LuaDef.LUA_REGISTRYINDEX, manager);
                 lua.LuaState.GetField(-1, "dropped");
                 Assert.NotEqual(LuaType.LUA_TNIL, lua.LuaState.Type(-1));
                 lua.LuaState.Pop(2);

@@ -36,7 +36,7 @@ namespace SELLEVIK.Chopin.Script
             lua_state.NewTable();
 
             // 把管理器存入注册表
-            lua_state.SetField(-1001000, kSandboxTableName);
+            lua_state.SetField(LuaDef.LUA_REGISTRYINDEX, kSandboxTableName);
 
             // 设置回退对象
             lua_state.GetGlobal("_G");
@@ -56,7 +56,7 @@ namespace SELLEVIK.Chopin.Script
                 return false;
             }
 
-            lua_state.GetField(-1001000, kSandboxTableName);
+            lua_state.GetField(LuaDef.LUA_REGISTRYINDEX, kSandboxTableName);
 
             if (lua_state.IsTable(-1))
             {

@@ -27,7 +27,7 @@ namespace SELLEVIK.Chopin.Script
             lua_state.NewTable();
 
             // 把管理器存入注册表
-            lua_state.SetField(-1001000, kThreadTableName);
+            lua_state.SetField(LuaDef.LUA_REGISTRYINDEX, kThreadTableName);
         }
 
         /// <summary>
@@ -42,7 +42,7 @@ namespace SELLEVIK.Chopin.Script
                 return false;
             }
 
-            lua_state.GetField(-1001000, kThreadTableName);
+            lua_state.GetField(LuaDef.LUA_REGISTRYINDEX, kThreadTableName);
 
             if (lua_state.IsTable(-1))
             {

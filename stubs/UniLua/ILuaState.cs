@@ -84,6 +84,12 @@ namespace UniLua
         }
     }
 
+    public static class LuaDef
+    {
+        // The pseudo-index of the registry.
+        public const int LUA_REGISTRYINDEX = (int)KeraLua.LuaRegistry.Index;
+    }
+
     public static class LuaAPI
     {
         // The state handed out is a thread of a new Lua: Lua 5.4 lets no main thread yield, and
