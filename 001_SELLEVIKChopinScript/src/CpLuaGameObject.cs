@@ -526,8 +526,8 @@ namespace SELLEVIK.Chopin.Script
             }
             // lossyScale is the combined scale through all parents, and is approximate when a
             // parent is rotated and non-uniformly scaled.
-            Vector3 rot = transform_.lossyScale;
-            return new float[3] { rot.x, rot.y, rot.z };
+            Vector3 scale = transform_.lossyScale;
+            return new float[3] { scale.x, scale.y, scale.z };
         }
 
         // スケール取得 ( Local )
@@ -538,8 +538,8 @@ namespace SELLEVIK.Chopin.Script
             {
                 return new float[3];
             }
-            Vector3 rot = transform_.localScale;
-            return new float[3] { rot.x, rot.y, rot.z };
+            Vector3 scale = transform_.localScale;
+            return new float[3] { scale.x, scale.y, scale.z };
         }
 
         // リセット ( World )

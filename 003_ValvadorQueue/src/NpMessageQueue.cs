@@ -47,8 +47,8 @@ namespace Valvador.Queue
                 // payload. A 3-byte message takes 7 bytes.
                 int count = BitConverter.ToInt32(buffer, 0);
 
-                byte[] buffer2 = new byte[count];
-                message_buffer_.Read(buffer2, 0, count);
+                byte[] data = new byte[count];
+                message_buffer_.Read(data, 0, count);
                 // Reaching the end means every message is consumed. The backing array is zeroed
                 // and the length reset, while capacity is kept.
                 if (message_buffer_.Position >= message_buffer_.Length) {
